@@ -146,5 +146,18 @@ namespace profinet_qc.Tests
             Assert.False(returned);
             Assert.False(broken.cmd_result);
         }
+
+        [Fact]
+        public void mac_parser_OpenCMD_shows_a_missing_key()
+        {
+            string station = TestFiles.NewFolder();
+            TestFiles.Write(station, "mac.txt", "#start", "macbegin=00:0E:CF:00:00:10", "lastmac=00:0E:CF:00:00:20");
+            mac_parser parser = new mac_parser();
+            bool returned = true;
+
+            Assert.Equal("Can't find key word 'macend' " + Environment.NewLine, MessageOf(() => returned = parser.OpenCMD(station)));
+            Assert.False(returned);
+            Assert.False(parser.cmd_result);
+        }
     }
 }
