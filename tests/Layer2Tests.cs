@@ -43,7 +43,7 @@ namespace profinet_qc.Tests
         private static byte[] Response(byte[] ethernet, byte frame_id_low, byte service, params byte[][] blocks)
         {
             byte[] data = Join(blocks);
-            return Join(new byte[] { 0x00, 0x0E, 0xCF, 0x12, 0x34, 0x56 }, Device, ethernet,
+            return Join(Local, Device, ethernet,
                 new byte[] { 0xFE, frame_id_low, service, 0x01, 0x04, 0x00, 0x00, 0x11, 0x00, 0x00, 0x00, (byte)data.Length }, data);
         }
 
