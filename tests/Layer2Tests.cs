@@ -65,24 +65,25 @@ namespace profinet_qc.Tests
         [Fact]
         public void Set_name_request_carries_the_name_and_its_qualifier()
         {
-            string name = "device-name-of-this-station-01";
-            Func<byte, byte[]> expected = qualifier => Join(Device, Local, Tag, Dcp,
-                new byte[] { 0xFE, 0xFD, 0x04, 0x00, 0x04, 0x00, 0x00, 0x11, 0x00, 0x00, 0x00, (byte)(6 + name.Length + 6) },
-                new byte[] { 0x02, 0x02, 0x00, (byte)(2 + name.Length), 0x00, qualifier }, Encoding.ASCII.GetBytes(name),
-                new byte[] { 0x05, 0x02, 0x00, 0x02, 0x00, 0x00 });
+            // The name block is padded to an even length before the Control block.
+            Func<string, byte, byte[]> expected = (name, qualifier) =>
+            {
+                byte[] blocks = Join(Block(0x02, 0x02, Join(new byte[] { 0x00, qualifier }, Encoding.ASCII.GetBytes(name))),
+                    Block(0x05, 0x02, 0x00, 0x00));
+                return Padded(Join(Device, Local, Tag, Dcp,
+                    new byte[] { 0xFE, 0xFD, 0x04, 0x00, 0x04, 0x00, 0x00, 0x11, 0x00, 0x00, 0x00, (byte)blocks.Length }, blocks));
+            };
 
-            Func<bool, byte[]> request = permanent =>
+            Func<string, bool, byte[]> request = (name, permanent) =>
             {
                 Layer2 layer2 = new Layer2();
                 layer2.SetLocalMacAddress(Local);
                 layer2.Permanent_Name(permanent);
-                byte[] frame = Request(layer2, 1, name, out int length);
-                Assert.Equal(72, length);
-                return frame;
+                return Request(layer2, 1, name, out _);
             };
 
-            Assert.Equal(expected(0x01), request(true));
-            Assert.Equal(expected(0x00), request(false));
+            Assert.Equal(expected("device-name-of-this-station-01", 0x01), request("device-name-of-this-station-01", true));
+            Assert.Equal(expected("plc-1", 0x00), request("plc-1", false));
         }
 
         [Fact]

@@ -49,6 +49,11 @@ namespace profinet_qc.Tests
             Assert.True(parser.lastmac_increase(station));
             Assert.Equal("00:0E:CF:00:01:00", parser.last_mac);
 
+            station = Station("00:0E:CF:00:01:3E");
+            parser = Open(station);
+            Assert.True(parser.lastmac_increase(station));
+            Assert.Equal("00:0E:CF:00:00:10", parser.last_mac);
+
             station = Station("00:0E:CF:00:01:41");
             parser = Open(station);
             Assert.True(parser.lastmac_increase(station));

@@ -4,8 +4,8 @@ using System.IO;
 namespace profinet_qc.Tests
 {
     /// <summary>
-    /// Writes test data as the station keeps it: CRLF lines, ending with a "#end" line, since the
-    /// parsers never read a file's last line.
+    /// Writes test data as the station keeps it: CRLF lines. No "#end" line follows, so the last
+    /// line that a test gives is parsed as the file's last line.
     /// </summary>
     static class TestFiles
     {
@@ -19,7 +19,7 @@ namespace profinet_qc.Tests
         public static void Write(string folder, string file, params string[] lines)
         {
             Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, file), string.Join("\r\n", lines) + "\r\n#end\r\n");
+            File.WriteAllText(Path.Combine(folder, file), string.Join("\r\n", lines) + "\r\n");
         }
     }
 }

@@ -129,7 +129,7 @@ namespace profinet_qc.Tests
             cmd_parser missing = new cmd_parser();
             bool returned = false;
             Assert.Equal("Can't find command.txt", MessageOf(() => returned = missing.OpenCMD(empty)));
-            Assert.True(returned);
+            Assert.False(returned);
             Assert.False(missing.cmd_result);
 
             string no_function = TestFiles.NewFolder();
@@ -148,16 +148,23 @@ namespace profinet_qc.Tests
         }
 
         [Fact]
-        public void mac_parser_OpenCMD_shows_a_missing_key()
+        public void mac_parser_OpenCMD_shows_its_errors()
         {
             string station = TestFiles.NewFolder();
+            mac_parser absent = new mac_parser();
+            bool returned = true;
+            Assert.Equal("Can't find mac.txt", MessageOf(() => returned = absent.OpenCMD(station)));
+            Assert.False(returned);
+
             TestFiles.Write(station, "mac.txt", "#start", "macbegin=00:0E:CF:00:00:10", "lastmac=00:0E:CF:00:00:20");
             mac_parser parser = new mac_parser();
-            bool returned = true;
-
+            returned = true;
             Assert.Equal("Can't find key word 'macend' " + Environment.NewLine, MessageOf(() => returned = parser.OpenCMD(station)));
             Assert.False(returned);
             Assert.False(parser.cmd_result);
+
+            TestFiles.Write(station, "mac.txt", "macbegin=", "macend=00:0E:CF:00:01:40", "lastmac=00:0E:CF:00:00:20");
+            Assert.False(new mac_parser().OpenCMD(station));
         }
     }
 }

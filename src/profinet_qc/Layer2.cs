@@ -184,7 +184,7 @@ namespace profinet_qc
                     packet[pkt_pos++] = 0x00;
                     //DCPDataLength
 
-                    length = 6 + name.Length + 6;
+                    length = 6 + name.Length + (name.Length % 2) + 6;
                     packet[pkt_pos++] = (byte)(length >> 8);
                     packet[pkt_pos++] = (byte)(length);
 
@@ -212,6 +212,9 @@ namespace profinet_qc
                     {
                         packet[pkt_pos++] = (byte)name[i];
                     }
+                    // An odd-length name is padded to an even block length.
+                    if (name.Length % 2 != 0)
+                        packet[pkt_pos++] = 0x00;
 
                     //BlockHeader: Control
                     packet[pkt_pos++] = 0x05;

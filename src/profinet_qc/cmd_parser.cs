@@ -200,9 +200,8 @@ namespace profinet_qc
         }
         
         /// <summary>
-        /// Returns false only when format errors were found and shown. A missing command.txt shows
-        /// a message but still returns true with cmd_result false, so callers must check
-        /// cmd_result.
+        /// Returns false when a command.txt is missing or format errors were found, after showing
+        /// them. cmd_result is true only when both files parsed.
         /// </summary>
         public bool OpenCMD(string path)
         {
@@ -220,14 +219,14 @@ namespace profinet_qc
                     while (true)
                     {
                         string section_string = "";
-                        // Move skips the '\n'. The EOF check runs after it, so a last line with no
-                        // trailing newline is never parsed.
-                        section_string = this.FindNext();
-                        this.Move();
+                        // The EOF check runs before the line is read, so the last line is parsed
+                        // with or without a trailing newline.
                         if (this.EOF)
                         {
                             break;
                         }
+                        section_string = this.FindNext();
+                        this.Move();
                         // Any line containing '=' and "function" or "target" anywhere,
                         // case-insensitively, is taken as that key. The value is the text after
                         // the last '=' up to any '\r'.
@@ -300,7 +299,7 @@ namespace profinet_qc
             else
             {
                 MessageBox.Show("Can't find command.txt", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                return true;
+                return false;
             }
             if ((combie_string.Length == 0))
             {
@@ -327,12 +326,12 @@ namespace profinet_qc
                         while (true)
                         {
                             string line = "";
-                            line = this.FindNext();
-                            this.Move();
                             if (this.EOF)
                             {
                                 break;
                             }
+                            line = this.FindNext();
+                            this.Move();
                             if ((line.IndexOf("[configuration]", StringComparison.InvariantCultureIgnoreCase) != -1))
                             {
                                 mode = 1;
@@ -769,7 +768,7 @@ namespace profinet_qc
                 else
                 {
                     MessageBox.Show("Can't find command.txt", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                    return true;
+                    return false;
                 }
             }
             if ((combie_string.Length != 0))

@@ -117,6 +117,9 @@ namespace profinet_qc
             string strByte;
             int k = 0;
 
+            if (nLen < 2)
+                return false;
+
             for (i = 0; i < nLen; i++)
             {
                 if (msg[i] == ':')
@@ -186,18 +189,20 @@ namespace profinet_qc
         {
             try
             {
-                StreamWriter sw = File.CreateText(path);
-                sw.WriteLine("#start");
-                sw.WriteLine("-----------------------");
+                using (StreamWriter sw = File.CreateText(path))
+                {
+                    sw.WriteLine("#start");
+                    sw.WriteLine("-----------------------");
 
-                sw.WriteLine("macbegin={0}", mac_begin);
-                sw.WriteLine("macend={0}", mac_end);
-                sw.WriteLine("lastmac={0}", last_mac);                
+                    sw.WriteLine("macbegin={0}", mac_begin);
+                    sw.WriteLine("macend={0}", mac_end);
+                    sw.WriteLine("lastmac={0}", last_mac);                
 
-                sw.WriteLine("-----------------------");
-                sw.WriteLine("#end");
+                    sw.WriteLine("-----------------------");
+                    sw.WriteLine("#end");
 
-                sw.Close();
+                    sw.Close();
+                }
             }
             catch (Exception)
             {
@@ -219,6 +224,8 @@ namespace profinet_qc
             byte jj = (byte)(lastmac_long);
             if (jj == 0xff)
                 lastmac_long++;
+            if (lastmac_long > macend_long)
+                lastmac_long = macbegin_long;
 
             mac_ulong2byte(lastmac_long, ref lastmac);
             mac_byte2string(lastmac, ref last_mac);
@@ -257,8 +264,8 @@ namespace profinet_qc
                     for ( ; ; )
                     {
                         msg = "";
+                        if (EOF) break;
                         msg = FindNext(); Move();
-                        if (EOF) break;                       
 
                         if (msg.IndexOf("=", StringComparison.InvariantCultureIgnoreCase) != -1)
                         {
@@ -357,7 +364,7 @@ namespace profinet_qc
             else
             {
                 MessageBox.Show("Can't find mac.txt", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                return true;
+                return false;
             }           
 
             if (url.Length != 0)
