@@ -81,7 +81,7 @@ namespace profinet_qc
         private static void Station(string folder)
         {
             cmd_parser cmd = new cmd_parser();
-            if ((cmd.OpenCMD(folder) && cmd.cmd_result))
+            if (cmd.OpenCMD(folder))
             {
                 Console.WriteLine("function=" + cmd.cmd_function);
                 Console.WriteLine("target=" + cmd.cmd_target[cmd.cmd_target_sel]);
@@ -111,7 +111,7 @@ namespace profinet_qc
                 Console.WriteLine("command files not loaded");
             }
             mac_parser mac = new mac_parser();
-            if ((mac.OpenCMD(folder) && mac.cmd_result))
+            if (mac.OpenCMD(folder))
             {
                 Console.WriteLine("macbegin=" + mac.mac_begin);
                 Console.WriteLine("macend=" + mac.mac_end);
