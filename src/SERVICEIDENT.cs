@@ -8,5 +8,5 @@ public struct SERVICEIDENT
     public MANBLOCK ManBlock;
     public DIDBLOCK DidBlock;
     public DREBLOCK DreBlock;
-    public IPBLCOK IPBlock;
+    public IPBLOCK IPBlock;
 }

@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// The IP, Mask and Gateway arrays are references whose sizes are not fixed here.
 /// </summary>
-public struct IPBLCOK
+public struct IPBLOCK
 {
     public byte Option;
     public byte SubOption;
