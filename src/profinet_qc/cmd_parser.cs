@@ -206,7 +206,7 @@ namespace profinet_qc
         public bool OpenCMD(string path)
         {
             string pathfile = (path + "\\command.txt");
-            string combie_string = "";
+            string error_string = "";
             if (File.Exists(pathfile))
             {
                 StreamReader sr = null;
@@ -281,11 +281,11 @@ namespace profinet_qc
                     }
                     if ((this.cmd_function == ""))
                     {
-                        combie_string = combie_string + "Can't find key word 'function' " + Environment.NewLine;
+                        error_string = error_string + "Can't find key word 'function' " + Environment.NewLine;
                     }
                     if ((this.cmd_target_cnt == 0))
                     {
-                        combie_string = combie_string + "Can't find key word 'target' " + Environment.NewLine;
+                        error_string = error_string + "Can't find key word 'target' " + Environment.NewLine;
                     }
                 }
                 finally
@@ -301,7 +301,7 @@ namespace profinet_qc
                 MessageBox.Show("Can't find command.txt", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return false;
             }
-            if ((combie_string.Length == 0))
+            if ((error_string.Length == 0))
             {
                 // Target_Select is expected to set cmd_target_sel. With a single target, index 0
                 // is used.
@@ -598,11 +598,11 @@ namespace profinet_qc
                                             // The count and step in the message identify the bad
                                             // line. For example, cnt=2 ,step=1 means the third
                                             // download line stopped after its type field.
-                                            if (((found && (step <= 3)) && (combie_string != null)))
+                                            if (((found && (step <= 3)) && (error_string != null)))
                                             {
-                                                string message = combie_string + "download command format error !! cnt=";
-                                                combie_string = message + this.dwn_cmd_cnt.ToString() + " ,step=" + step.ToString();
-                                                combie_string = combie_string + Environment.NewLine;
+                                                string message = error_string + "download command format error !! cnt=";
+                                                error_string = message + this.dwn_cmd_cnt.ToString() + " ,step=" + step.ToString();
+                                                error_string = error_string + Environment.NewLine;
                                             }
                                             break;
                                         }
@@ -685,11 +685,11 @@ namespace profinet_qc
                                                 }
                                                 index++;
                                             }
-                                            if (((found && (step <= 3)) && (combie_string != null)))
+                                            if (((found && (step <= 3)) && (error_string != null)))
                                             {
-                                                string message = combie_string + "function test command format error !! cnt=";
-                                                combie_string = message + this.fun_cmd_cnt.ToString() + " ,step=" + step.ToString();
-                                                combie_string = combie_string + Environment.NewLine;
+                                                string message = error_string + "function test command format error !! cnt=";
+                                                error_string = message + this.fun_cmd_cnt.ToString() + " ,step=" + step.ToString();
+                                                error_string = error_string + Environment.NewLine;
                                             }
                                             break;
                                         }
@@ -729,18 +729,18 @@ namespace profinet_qc
                                                 }
                                                 index += 1;
                                             }
-                                            if (((found && (step <= 1)) && (combie_string != null)))
+                                            if (((found && (step <= 1)) && (error_string != null)))
                                             {
-                                                string message = combie_string + "tcp_define format error !! cnt=";
-                                                combie_string = message + this.fun_cmd_tcp_cnt.ToString() + " ,step=" + step.ToString();
-                                                combie_string = combie_string + Environment.NewLine;
+                                                string message = error_string + "tcp_define format error !! cnt=";
+                                                error_string = message + this.fun_cmd_tcp_cnt.ToString() + " ,step=" + step.ToString();
+                                                error_string = error_string + Environment.NewLine;
                                             }
                                             break;
                                         }
                                 }
                                 // Parsing stops at the first format error, so only that one error
                                 // is reported and later lines are left unread.
-                                if (combie_string.Length != 0)
+                                if (error_string.Length != 0)
                                 {
                                     break;
                                 }
@@ -750,11 +750,11 @@ namespace profinet_qc
                         // messages may be added to the format error.
                         if ((this.cmd_version == ""))
                         {
-                            combie_string = combie_string + "Can't find key word 'version' " + Environment.NewLine;
+                            error_string = error_string + "Can't find key word 'version' " + Environment.NewLine;
                         }
                         if ((this.dwn_cmd_cnt == 0))
                         {
-                            combie_string = combie_string + "Can't find any download command !!" + Environment.NewLine;
+                            error_string = error_string + "Can't find any download command !!" + Environment.NewLine;
                         }
                     }
                     finally
@@ -771,9 +771,9 @@ namespace profinet_qc
                     return false;
                 }
             }
-            if ((combie_string.Length != 0))
+            if ((error_string.Length != 0))
             {
-                MessageBox.Show(combie_string, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                MessageBox.Show(error_string, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return false;
             }
             else

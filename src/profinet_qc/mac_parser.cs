@@ -247,7 +247,7 @@ namespace profinet_qc
             string mac_path = path + "\\mac.txt";
             string file_text;
             string msg;
-            string url = "";
+            string error_string = "";
             int pos_first, pos_second, len;
 
             if (File.Exists(mac_path))
@@ -344,15 +344,15 @@ namespace profinet_qc
 
                     if (mac_begin == "")
                     {
-                        url = url + "Can't find key word 'macbegin' " + Environment.NewLine;
+                        error_string = error_string + "Can't find key word 'macbegin' " + Environment.NewLine;
                     }
                     if (mac_end == "")
                     {
-                        url = url + "Can't find key word 'macend' " + Environment.NewLine;
+                        error_string = error_string + "Can't find key word 'macend' " + Environment.NewLine;
                     }
                     if (last_mac == "")
                     {
-                        url = url + "Can't find key word 'lastmac' " + Environment.NewLine;
+                        error_string = error_string + "Can't find key word 'lastmac' " + Environment.NewLine;
                     }
                 }
                 finally
@@ -367,9 +367,9 @@ namespace profinet_qc
                 return false;
             }           
 
-            if (url.Length != 0)
+            if (error_string.Length != 0)
             {
-                MessageBox.Show(url, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                MessageBox.Show(error_string, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return false;
             }            
 
