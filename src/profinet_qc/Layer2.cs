@@ -436,9 +436,6 @@ namespace profinet_qc
             byte stype;          
             UInt32 xid;
             byte padding;
-            byte[] Ip_addr = new Byte [4];
-            byte[] Mask_addr = new Byte[4];
-            byte[] Gateway_addr = new Byte[4];
             byte status = 0xFF;
     
             target_len += 2;
@@ -475,9 +472,9 @@ namespace profinet_qc
                             // ServiceType: Response
                             case 0x01:
                                 xid = buf[cur_pos++];
-                                xid = (uint)(xid << 8 | buf[cur_pos++]);
-                                xid = (uint)(xid << 8 | buf[cur_pos++]);
-                                xid = (uint)(xid << 8 | buf[cur_pos++]);
+                                xid = xid << 8 | buf[cur_pos++];
+                                xid = xid << 8 | buf[cur_pos++];
+                                xid = xid << 8 | buf[cur_pos++];
 
                                 cur_pos++;
                                 cur_pos++;
@@ -574,9 +571,9 @@ namespace profinet_qc
                             // ServiceType: Response
                             case 0x01:
                                 xid = buf[cur_pos++];
-                                xid = (uint)(xid << 8 | buf[cur_pos++]);
-                                xid = (uint)(xid << 8 | buf[cur_pos++]);
-                                xid = (uint)(xid << 8 | buf[cur_pos++]);
+                                xid = xid << 8 | buf[cur_pos++];
+                                xid = xid << 8 | buf[cur_pos++];
+                                xid = xid << 8 | buf[cur_pos++];
 
                                 cur_pos++;
                                 cur_pos++;
@@ -616,35 +613,23 @@ namespace profinet_qc
                                             {
                                                 j += 1;
                                                 j += 1;
-                                                Ip_addr[0] = buf[j++];
-                                                Ip_addr[1] = buf[j++];
-                                                Ip_addr[2] = buf[j++];
-                                                Ip_addr[3] = buf[j++];
-                                                ip_addr = "" + Ip_addr[0] + "." + Ip_addr[1] + "." + Ip_addr[2] + "." + Ip_addr[3];
-                                                ip_addr_b[0] = Ip_addr[0];
-                                                ip_addr_b[1] = Ip_addr[1];
-                                                ip_addr_b[2] = Ip_addr[2];
-                                                ip_addr_b[3] = Ip_addr[3];
+                                                ip_addr_b[0] = buf[j++];
+                                                ip_addr_b[1] = buf[j++];
+                                                ip_addr_b[2] = buf[j++];
+                                                ip_addr_b[3] = buf[j++];
+                                                ip_addr = "" + ip_addr_b[0] + "." + ip_addr_b[1] + "." + ip_addr_b[2] + "." + ip_addr_b[3];
 
-                                                Mask_addr[0] = buf[j++];
-                                                Mask_addr[1] = buf[j++];
-                                                Mask_addr[2] = buf[j++];
-                                                Mask_addr[3] = buf[j++];
-                                                mask_addr = "" + Mask_addr[0] + "." + Mask_addr[1] + "." + Mask_addr[2] + "." + Mask_addr[3];
-                                                mask_addr_b[0] = Mask_addr[0];
-                                                mask_addr_b[1] = Mask_addr[1];
-                                                mask_addr_b[2] = Mask_addr[2];
-                                                mask_addr_b[3] = Mask_addr[3];
+                                                mask_addr_b[0] = buf[j++];
+                                                mask_addr_b[1] = buf[j++];
+                                                mask_addr_b[2] = buf[j++];
+                                                mask_addr_b[3] = buf[j++];
+                                                mask_addr = "" + mask_addr_b[0] + "." + mask_addr_b[1] + "." + mask_addr_b[2] + "." + mask_addr_b[3];
 
-                                                Gateway_addr[0] = buf[j++];
-                                                Gateway_addr[1] = buf[j++];
-                                                Gateway_addr[2] = buf[j++];
-                                                Gateway_addr[3] = buf[j++];
-                                                gateway_addr = "" + Gateway_addr[0] + "." + Gateway_addr[1] + "." + Gateway_addr[2] + "." + Gateway_addr[3];
-                                                gateway_addr_b[0] = Gateway_addr[0];
-                                                gateway_addr_b[1] = Gateway_addr[1];
-                                                gateway_addr_b[2] = Gateway_addr[2];
-                                                gateway_addr_b[3] = Gateway_addr[3];
+                                                gateway_addr_b[0] = buf[j++];
+                                                gateway_addr_b[1] = buf[j++];
+                                                gateway_addr_b[2] = buf[j++];
+                                                gateway_addr_b[3] = buf[j++];
+                                                gateway_addr = "" + gateway_addr_b[0] + "." + gateway_addr_b[1] + "." + gateway_addr_b[2] + "." + gateway_addr_b[3];
                                             }
                                             break;
 

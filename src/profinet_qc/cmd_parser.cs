@@ -600,8 +600,7 @@ namespace profinet_qc
                                             // download line stopped after its type field.
                                             if (((found && (step <= 3)) && (error_string != null)))
                                             {
-                                                string message = error_string + "download command format error !! cnt=";
-                                                error_string = message + this.dwn_cmd_cnt.ToString() + " ,step=" + step.ToString();
+                                                error_string = error_string + "download command format error !! cnt=" + this.dwn_cmd_cnt.ToString() + " ,step=" + step.ToString();
                                                 error_string = error_string + Environment.NewLine;
                                             }
                                             break;
@@ -687,8 +686,7 @@ namespace profinet_qc
                                             }
                                             if (((found && (step <= 3)) && (error_string != null)))
                                             {
-                                                string message = error_string + "function test command format error !! cnt=";
-                                                error_string = message + this.fun_cmd_cnt.ToString() + " ,step=" + step.ToString();
+                                                error_string = error_string + "function test command format error !! cnt=" + this.fun_cmd_cnt.ToString() + " ,step=" + step.ToString();
                                                 error_string = error_string + Environment.NewLine;
                                             }
                                             break;
@@ -731,8 +729,7 @@ namespace profinet_qc
                                             }
                                             if (((found && (step <= 1)) && (error_string != null)))
                                             {
-                                                string message = error_string + "tcp_define format error !! cnt=";
-                                                error_string = message + this.fun_cmd_tcp_cnt.ToString() + " ,step=" + step.ToString();
+                                                error_string = error_string + "tcp_define format error !! cnt=" + this.fun_cmd_tcp_cnt.ToString() + " ,step=" + step.ToString();
                                                 error_string = error_string + Environment.NewLine;
                                             }
                                             break;

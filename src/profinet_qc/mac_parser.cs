@@ -200,8 +200,6 @@ namespace profinet_qc
 
                     sw.WriteLine("-----------------------");
                     sw.WriteLine("#end");
-
-                    sw.Close();
                 }
             }
             catch (Exception)
@@ -221,8 +219,7 @@ namespace profinet_qc
             else
                 lastmac_long+=3;
 
-            byte jj = (byte)(lastmac_long);
-            if (jj == 0xff)
+            if ((byte)lastmac_long == 0xff)
                 lastmac_long++;
             if (lastmac_long > macend_long)
                 lastmac_long = macbegin_long;
