@@ -12,7 +12,7 @@ namespace profinet_qc
     {
         
         /// <summary>
-        /// Matches the 0x40-slot cmd_target array allocated in the constructor.
+        /// Number of cmd_target slots, allocated in the constructor.
         /// </summary>
         private const ushort MAX_TARGET_NUM = 0x40;
         
@@ -80,7 +80,7 @@ namespace profinet_qc
             this.cmd_function = "";
             this.cmd_target_cnt = 0;
             this.cmd_target_sel = 0;
-            this.cmd_target = new string[0x40];
+            this.cmd_target = new string[MAX_TARGET_NUM];
             this.cmd_version = "";
             this.eth_ip = "";
             this.mac_addr = "";
